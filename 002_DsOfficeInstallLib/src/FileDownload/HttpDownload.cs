@@ -81,7 +81,7 @@ namespace DsOfficeInstallLib.FileDownload
 
         /// <summary>
         /// Returns -2 for an empty argument and 0 when the file is already valid or has been fully
-        /// received. Any failure returns -1.
+        /// received with the expected hash. Any failure, a wrong hash included, returns -1.
         /// </summary>
         public override int DownloadFile(string fileUrl, string storagePath, string md5)
         {
@@ -170,8 +170,8 @@ namespace DsOfficeInstallLib.FileDownload
                     totalDownloadedByte += bytesSize;
                 }
 
-                // No hash check follows the transfer. The next call finds no sidecar and lets
-                // IsValidFile decide between 4 and 3.
+                // The sidecar goes once the body is in; the hash is checked after the file is
+                // closed, and a mismatch gives -1 (the next call then restarts with code 3).
                 if (File.Exists(md5TxtPath))
                 {
                     File.Delete(md5TxtPath);
@@ -202,6 +202,10 @@ namespace DsOfficeInstallLib.FileDownload
                 }
             }
 
+            if (ret == 0 && !new Utils.Md5Check().IsValidFile(storagePath, md5))
+            {
+                ret = -1;
+            }
             return ret;
         }
 

@@ -12,7 +12,7 @@ using System.Text;
 
 namespace AnyToXml.Utils
 {
-    class FileHelper
+    public class FileHelper
     {
         /// <summary>
         /// 判断文件的MD5值是否与指定的code相同

@@ -504,7 +504,7 @@ namespace EduOfficeUpdateTool
                                 pathZip = tempPath + "\\" + arrStr[3];
                             }
 
-                            if (!Path.GetFullPath(pathZip).StartsWith(Path.GetFullPath(tempPath + "\\"), StringComparison.OrdinalIgnoreCase))
+                            if (!Path.GetFullPath(pathZip).StartsWith(Path.GetFullPath(tempPath), StringComparison.OrdinalIgnoreCase))
                             {
                                 throw new Exception("版本更新文件路径不在临时目录内: " + arrStr[3]);
                             }

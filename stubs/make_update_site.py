@@ -3,9 +3,13 @@
 `python3 -m http.server` serves as <root>/<cloud>/<id>/<versionId>/index.txt plus the zips that
 index.txt names (subjectId:versionId:version:file:MD5:code). Optionally writes the local add-in
 state (DsProduct_Office.xml, DsStructureForOffice.xml) into an AppData\\DsCloudProduct1.0 folder.
+--install SCHEME:VER lays out what DsOfficeInstallLib's Installer downloads: <root>/json/office/
+<scheme>/json.txt and <root>/png/office/<scheme>/<STRUCTURE_ID_CHAR>.png (BaseJsonPath json,
+BasePngPath png, ProductId office).
 
   make_update_site.py ROOT CLOUD ID VERSIONID [--addin VER] [--subject SCHEME:VER]...
                       [--bad-md5] [--appdata DIR --office-version VER --installed SCHEME:VER...]
+                      [--install SCHEME:VER]...
 """
 import argparse, hashlib, io, json, os, zipfile
 
@@ -18,6 +22,7 @@ p.add_argument("--bad-md5", action="store_true")
 p.add_argument("--appdata")
 p.add_argument("--office-version", default="1.0")
 p.add_argument("--installed", action="append", default=[])
+p.add_argument("--install", action="append", default=[])
 a = p.parse_args()
 
 site = os.path.join(a.root, a.cloud.strip("/"), a.id, a.version_id)
@@ -49,6 +54,15 @@ for s in a.subject:
     scheme, version = s.split(":")
     add(scheme + ".zip", {"DsStructureForOffice.json": json.dumps([structure(scheme, version, n) for n in (1, 2)]),
                           "Office/%s1/%s_1.png" % (scheme, scheme): "image " + version}, version, scheme)
+for s in a.install:
+    scheme, version = s.split(":")
+    for kind in ("json", "png"):
+        os.makedirs(os.path.join(a.root, kind, "office", scheme), exist_ok=True)
+    with open(os.path.join(a.root, "json", "office", scheme, "json.txt"), "w") as f:
+        json.dump({"success": True, "structure_info": [structure(scheme, version, n) for n in (1, 2)]}, f)
+    for n in (1, 2):
+        with open(os.path.join(a.root, "png", "office", scheme, "%s_%d.png" % (scheme, n)), "w") as f:
+            f.write("image %s %d" % (version, n))
 with open(os.path.join(site, "index.txt"), "w") as f:
     f.write("\n".join(lines) + "\n")
 

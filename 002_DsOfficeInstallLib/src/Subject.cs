@@ -112,7 +112,8 @@ namespace DsOfficeInstallLib
                 }
                 var tempPath = _configFactory.CreateTempConfig(config).Make() + Guid.NewGuid();
                 var errMsg = string.Empty;
-                File.WriteAllText(tempPath + ".json", JsonConvert.SerializeObject(infos.Structures));
+                File.WriteAllText(tempPath + ".json", JsonConvert.SerializeObject(infos.Structures,
+                    new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
                 var ret = new DsAnyToXml(new DsJsonToXmlBehavior()).FileToXmlFile(tempPath + ".json", tempPath + ".xml", ref errMsg);
                 if (ret == 0 && File.Exists(localPath))
                     ret = new XmlUtil().CombineXml(localPath, tempPath + ".xml", ref errMsg, true,

@@ -86,7 +86,7 @@ namespace Tests
         public void SynchronizeThenQueryLocalGivesBackTheRemoteStructures(EnumSynchronizeType type, string file)
         {
             Assert.Null(NewInstaller(type: type).QueryLocal());
-            Site("art");
+            Site("art", "art");
             Assert.True(NewInstaller("art", type).Synchronize());
             Assert.True(NewInstaller(type: type).Synchronize());
             Assert.True(File.Exists(Path.Combine(_appData, file + ".bak")));

@@ -41,7 +41,7 @@ namespace Tests
         public void CombineXmlReplacesMatchedRootsAndKeepsOthers()
         {
             var dst = Support.Write(Path.Combine(_dir, "dst.xml"), "<StructData><root S=\"math\" N=\"old\"/><root S=\"art\" N=\"kept\"/></StructData>");
-            var src = Support.Write(Path.Combine(_dir, "src.xml"), "<StructData><root S=\"math\" N=\"new\"/></StructData>");
+            var src = Support.Write(Path.Combine(_dir, "src.xml"), "<StructData><!-- new --><root S=\"math\" N=\"new\"/></StructData>");
             var err = "";
             Assert.Equal(0, new XmlUtil().CombineXml(dst, src, ref err, true, "/StructData/root[@S='math']"));
             var doc = new XmlDocument();

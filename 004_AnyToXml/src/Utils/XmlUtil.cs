@@ -280,7 +280,7 @@ namespace AnyToXml.Utils
         /// </summary>
         public int CombineXmlBase(ref XmlDocument dstXmlDoc, XmlDocument srcXmlDoc, ref string errMsg)
         {
-            // Copies each child node of the source root into a new element of the destination
+            // Copies each child element of the source root into a new element of the destination
             // document, with the same name, namespace URI and attribute values, appended at the
             // end of the destination root. Only the child itself and its attributes are copied;
             // its text and its own children are not. Example: src <R><Record a="1"/></R> merged
@@ -307,6 +307,11 @@ namespace AnyToXml.Utils
 
                     foreach (XmlNode xnSrcNode in xnSrcRoot.ChildNodes)
                     {
+                        // Comments, text and CDATA have no attributes and are not copied.
+                        if (xnSrcNode.NodeType != XmlNodeType.Element)
+                        {
+                            continue;
+                        }
                         // A node owned by another document cannot be appended directly, so each
                         // one is rebuilt with the destination document as owner.
                         XmlNode xnNewNode = dstXmlDoc.CreateNode(XmlNodeType.Element, xnSrcNode.Name, xnSrcNode.NamespaceURI);

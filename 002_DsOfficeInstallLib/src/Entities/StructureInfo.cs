@@ -6,6 +6,7 @@
  */
 using System;
 using System.Runtime.Serialization;
+using Newtonsoft.Json;
 
 namespace DsOfficeInstallLib.Entities
 {
@@ -140,8 +141,8 @@ namespace DsOfficeInstallLib.Entities
 
 
         /// <summary>
-        /// String fields are wrapped in quotes and numbers are not. A null string formats as empty
-        /// quotes, and values are inserted as they are. The trailing comma lets
+        /// String fields are written as escaped json strings and numbers as they are. A null string
+        /// formats as empty quotes. The trailing comma lets
         /// StructureInfos.ToString concatenate items and trim only the last one.
         /// </summary>
         public override string ToString()
@@ -149,9 +150,9 @@ namespace DsOfficeInstallLib.Entities
             string persona = string.Empty;
             persona += "{";
             persona += string.Format(
-                "\"level\":{0},\"scheme_id_int\":{1},\"create_time\":\"{2}\",\"structure_id_char\":\"{3}\",\"structure_id\":{4},\"is_root\":{5},\"type_id\":{6},\"sort_id\":{7},\"parent_id\":{8},\"b_use\":{9},\"scheme_id_char\":\"{10}\",\"structure_name\":\"{11}\",\"structure_code\":\"{12}\",\"show_type\":{13},\"ts\":\"{14}\"",
-                Level, SchemeIdInt, CreateTime, StructureIdChar, StructureId, IsRoot, TypeId, SortId, ParentId, BUse,
-                SchemeIdChar, StructureName, StructureCode, ShowType, TS);
+                "\"level\":{0},\"scheme_id_int\":{1},\"create_time\":{2},\"structure_id_char\":{3},\"structure_id\":{4},\"is_root\":{5},\"type_id\":{6},\"sort_id\":{7},\"parent_id\":{8},\"b_use\":{9},\"scheme_id_char\":{10},\"structure_name\":{11},\"structure_code\":{12},\"show_type\":{13},\"ts\":{14}",
+                Level, SchemeIdInt, JsonConvert.ToString(CreateTime), JsonConvert.ToString(StructureIdChar), StructureId, IsRoot, TypeId, SortId, ParentId, BUse,
+                JsonConvert.ToString(SchemeIdChar), JsonConvert.ToString(StructureName), JsonConvert.ToString(StructureCode), ShowType, JsonConvert.ToString(TS));
             persona += "},";
             return persona;
         }

@@ -119,6 +119,7 @@ namespace DsOfficeInstallLib.FileDownload
                 sw = new StreamWriter(fs);
                 //将数据写入FileStream   
                 sw.Write(content);
+                sw.Flush();
             }
             catch (Exception)
             {
@@ -126,16 +127,20 @@ namespace DsOfficeInstallLib.FileDownload
             }
             finally
             {
-                // The writer is flushed and closed before the underlying stream so its buffered
-                // text reaches the file.
-                if (sw != null)
+                // The writer is flushed above, so a full disk gives -1; closing it closes the
+                // underlying stream too, even when the buffered data still cannot be written.
+                try
                 {
-                    sw.Flush();
-                    sw.Close();
-                }
+                    if (sw != null)
+                        sw.Close();
 
-                if (fs != null)
-                    fs.Close();
+                    if (fs != null)
+                        fs.Close();
+                }
+                catch (Exception)
+                {
+                    ret = -1;
+                }
             }
 
             return ret;

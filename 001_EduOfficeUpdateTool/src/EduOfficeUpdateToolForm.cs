@@ -596,6 +596,7 @@ namespace EduOfficeUpdateTool
                                 File.Copy((this._eduOfficeInfo.AppDataPath + (this._eduOfficeInfo.AppDataPath.EndsWith("\\") ? "" : "\\") + this.DsProduct_Office), (this._eduOfficeInfo.AppDataPath + (this._eduOfficeInfo.AppDataPath.EndsWith("\\") ? "" : "\\") + this.DsProduct_Office + ".bak"), true);
                                 StreamReader xmltr = new StreamReader((this._eduOfficeInfo.AppDataPath + (this._eduOfficeInfo.AppDataPath.EndsWith("\\") ? "" : "\\") + this.DsProduct_Office + ".bak"));
                                 document.Load(xmltr);
+                                xmltr.Close();
 
                                 if (!string.IsNullOrEmpty(productSubject) && !string.IsNullOrEmpty(productVersionId))
                                 {
@@ -678,8 +679,9 @@ namespace EduOfficeUpdateTool
                                             doc_reference.Save(ds_product_reference);
 
                                         }
-                                        catch (Exception)
+                                        catch (Exception ex)
                                         {
+                                            InfoLog.Write(ex.Message, false);
                                             break;
                                         }
                                     }
@@ -725,7 +727,6 @@ namespace EduOfficeUpdateTool
                                     }
                                 }
                                 //处理本地ds_prodct_office.xml文件，达到安装/更新word插件的目的
-                                xmltr.Close();
                                 document.Save((this._eduOfficeInfo.AppDataPath + (this._eduOfficeInfo.AppDataPath.EndsWith("\\") ? "" : "\\") + this.DsProduct_Office + ".bak"));
                                 File.Copy((this._eduOfficeInfo.AppDataPath + (this._eduOfficeInfo.AppDataPath.EndsWith("\\") ? "" : "\\") + this.DsProduct_Office + ".bak"), (this._eduOfficeInfo.AppDataPath + (this._eduOfficeInfo.AppDataPath.EndsWith("\\") ? "" : "\\") + this.DsProduct_Office), true);
                             }
@@ -740,7 +741,7 @@ namespace EduOfficeUpdateTool
                 } while (false);
 
                 //此处用于执行全部更新完成后的操作
-                if ((!(validForDownload)) && (arrStr[2] == "4.15101001") && (string.IsNullOrEmpty(productSubject))
+                if ((!(validForDownload)) && arrStr != null && arrStr.Length > 2 && (arrStr[2] == "4.15101001") && (string.IsNullOrEmpty(productSubject))
                      && (string.IsNullOrEmpty(productVersionId)))
                 {
                     ds_product_reference = this._eduOfficeInfo.AppDataPath + (this._eduOfficeInfo.AppDataPath.EndsWith("\\") ? "" : "\\") + "DsProductReference.xml";
@@ -835,11 +836,14 @@ namespace EduOfficeUpdateTool
             catch (System.Security.SecurityException)
             {
             }
+            catch (System.Exception)
+            {
+            }
             finally
             {
-                if (_rk_Root != null)
+                if (_rk_Sub != null)
                 {
-                    _rk_Root.Dispose();
+                    _rk_Sub.Dispose();
                 }
             }
             return r_value;
@@ -870,9 +874,9 @@ namespace EduOfficeUpdateTool
             }
             finally
             {
-                if (_rk_Root != null)
+                if (_rk_Sub != null)
                 {
-                    _rk_Root.Dispose();
+                    _rk_Sub.Dispose();
                 }
             }
             bool _r_is64 = false;
@@ -881,7 +885,7 @@ namespace EduOfficeUpdateTool
             {
                 RegistryKey _rk_OutlookVersion = null;
                 string _WordKey = @"SOFTWARE\Microsoft\Office\" + _WordVersion + ".0" + @"\Outlook";
-                _rk_OutlookVersion = _rk_Sub.OpenSubKey(_WordKey, false);
+                _rk_Sub = _rk_OutlookVersion = _rk_Root.OpenSubKey(_WordKey, false);
                 _o_FullVersion = _rk_OutlookVersion.GetValue("Bitness", "x86");
                 if (_o_FullVersion.ToString().IndexOf("64") != -1)
                 {
@@ -893,9 +897,9 @@ namespace EduOfficeUpdateTool
             }
             finally
             {
-                if (_rk_Root != null)
+                if (_rk_Sub != null)
                 {
-                    _rk_Root.Dispose();
+                    _rk_Sub.Dispose();
                 }
             }
             return _r_is64;

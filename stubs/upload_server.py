@@ -5,7 +5,7 @@ Usage: upload_server.py PORT STORAGE_DIR
 
 One server on 127.0.0.1:PORT answers what DsUploadUtil sends:
   GET  /uploadres/getOssInfo    headers ID (key id) and bucket
-  POST /uploadres/getSignature  fields policy_pre, policy_next (unencoded); answers headers Signature
+  POST /uploadres/getSignature  form fields policy_pre, policy_next; answers headers Signature
                                 (base64 HMAC-SHA1 of policy_pre + DateTime + policy_next with a
                                 secret made at start) and DateTime (the date it signed)
   any other POST                a form post: answers "size=<bytes>;md5=<hex>" of the posted body
@@ -63,11 +63,9 @@ class Handler(BaseHTTPRequestHandler):
             return self.storage(path, query)
         data = self.body()
         if path == "/uploadres/getSignature":
-            # The client sends the fields unencoded, and policy_next may hold "&", so the body is
-            # split at the second field's name rather than parsed as a form.
-            pre, _, next = data.decode("utf-8").partition("&policy_next=")
+            form = parse_qs(data.decode("utf-8"), keep_blank_values=True)
             date = email.utils.formatdate(usegmt=True)
-            signature = sign(pre[len("policy_pre="):] + date + next)
+            signature = sign(form["policy_pre"][0] + date + form["policy_next"][0])
             return self.answer(200, b"ok", {"Signature": signature, "DateTime": date})
         self.answer(200, ("size=%d;md5=%s" % (len(data), hashlib.md5(data).hexdigest())).encode())
 

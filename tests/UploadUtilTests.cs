@@ -1,6 +1,9 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using DsUploadUtil;
 using DsUploadUtil.Behaviors;
 using DsUploadUtil.Utils;
@@ -46,20 +49,24 @@ namespace Tests
         {
             string err = "", result = "";
             var guid = System.Guid.NewGuid().ToString();
-            Assert.Equal(0, _util.PerformUpload(new Word.Document("word text"), _server.BaseUrl + "/upload", ref err, ref result,
+            var document = new Word.Document("word text") { FullName = "open.docx" };
+            Assert.Equal(0, _util.PerformUpload(document, _server.BaseUrl + "/upload", ref err, ref result,
                 guid, true, "name=" + guid, false, "", true));
+            Assert.Equal("open.docx", document.FullName);
             Assert.Equal(0, new HttpUpload().Upload("oss.local", _server.BaseUrl, Path.Combine(Path.GetTempPath(), guid + ".zip"), "w.zip", ref err, ref result));
             using (var zip = new ZipFile(Path.Combine(_server.Storage, "dsbucket", "w.zip")))
                 Assert.Equal("word text", new StreamReader(zip.GetInputStream(zip[0])).ReadToEnd());
             guid = System.Guid.NewGuid().ToString();
-            Assert.StartsWith("size=", _util.PerformUpload(new PowerPoint.Presentation("slides"), _server.BaseUrl + "/upload", ref err,
+            var presentation = new PowerPoint.Presentation("slides") { FullName = "open.pptx" };
+            Assert.StartsWith("size=", _util.PerformUpload(presentation, _server.BaseUrl + "/upload", ref err,
                 guid, true, "name=" + guid));
+            Assert.Equal("open.pptx", presentation.FullName);
             Assert.Equal(0, new HttpUpload().Upload("oss.local", _server.BaseUrl, Path.Combine(Path.GetTempPath(), guid + ".pptx"), "p.pptx", ref err, ref result));
             Assert.Equal("slides", Stored("p.pptx"));
         }
 
         [Fact]
-        public void StorageRefusesABadSignatureAndMissingServiceInfo()
+        public void StorageRefusalDroppedConnectionAndMissingServiceInfoGiveCodes()
         {
             var file = Support.Write(Path.Combine(Support.NewDir(), "f.txt"), "plain");
             var err = "";
@@ -67,6 +74,19 @@ namespace Tests
             Assert.Equal(7, new HttpUpload().Upload(sdk, file, "f.txt", ref err));
             Assert.Contains("SignatureDoesNotMatch", err);
             Assert.False(File.Exists(Path.Combine(_server.Storage, "dsbucket", "f.txt")));
+            // storage that takes the file and drops the connection without an answer
+            var drop = new TcpListener(IPAddress.Loopback, 0);
+            drop.Start();
+            new Thread(() =>
+            {
+                using (var client = drop.AcceptTcpClient())
+                    for (var got = ""; !got.EndsWith("plain");)
+                        got += Encoding.ASCII.GetString(new BinaryReader(client.GetStream()).ReadBytes(1));
+            }) { IsBackground = true }.Start();
+            sdk = new DsAliyunSDK("oss.local", _server.BaseUrl);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)drop.LocalEndpoint).Port, true);
+            Assert.Equal(7, new HttpUpload().Upload(sdk, file, "f.txt", ref err));
+            drop.Stop();
             Assert.Equal(6, new HttpUpload().Upload(new DsAliyunSDK("oss.local", "http://127.0.0.1:" + Support.FreePort()), file, "f.txt", ref err));
         }
     }

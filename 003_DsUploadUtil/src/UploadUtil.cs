@@ -1,7 +1,7 @@
 /*
- * Saves Word documents or PowerPoint presentations to the temp folder, optionally zips them, and
- * passes the file path to a pluggable UploadBehavior. The document overloads save to
- * <temp>\<guid>.docx or .pptx and pass that path, plus a matching .zip path, to the path-based
+ * Saves copies of Word documents or PowerPoint presentations to the temp folder, optionally zips
+ * them, and passes the file path to a pluggable UploadBehavior. The document overloads save a copy
+ * to <temp>\<guid>.docx or .pptx, so the open document stays where it is, and pass that path, plus a matching .zip path, to the path-based
  * overload. That overload zips when asked and calls the basic overload, which checks the file and
  * delegates to the behavior. The behavior must be set through the constructor or
  * SetUploadBehavior, or the basic overload returns 3. Codes: 0 success, 1 missing arguments, 2
@@ -14,6 +14,7 @@ using Office = Microsoft.Office.Core;
 using Word = Microsoft.Office.Interop.Word;
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 using System.IO;
+using System.Runtime.InteropServices.ComTypes;
 
 namespace DsUploadUtil
 {
@@ -113,7 +114,7 @@ namespace DsUploadUtil
             try
             {
                 // 保存文件
-                document.SaveAs(officeFilePath);
+                ((IPersistFile)document).Save(officeFilePath, false);
                 // 上传文件
                 ret = PerformUpload(url, officeFilePath, officeZipPath,
                             ref errorMessage, ref result,
@@ -153,7 +154,7 @@ namespace DsUploadUtil
             try
             {
                 // 保存文件
-                presentation.SaveAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
+                presentation.SaveCopyAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
                 // 上传文件
                 ret = PerformUpload(url, officeFilePath, officeZipPath,
                             ref errorMessage, ref result,
@@ -198,13 +199,13 @@ namespace DsUploadUtil
                 // 保存文件
                 if (string.IsNullOrEmpty(guid))
                 {
-                    document.SaveAs(officeFilePath);
+                    ((IPersistFile)document).Save(officeFilePath, false);
                 }
                 else
                 {
                     if (createOfficeFile)
                     {
-                        document.SaveAs(officeFilePath);
+                        ((IPersistFile)document).Save(officeFilePath, false);
                     }
                     else if (!File.Exists(officeFilePath))
                     {
@@ -253,13 +254,13 @@ namespace DsUploadUtil
                 // 保存文件
                 if (string.IsNullOrEmpty(guid))
                 {
-                    presentation.SaveAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
+                    presentation.SaveCopyAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
                 }
                 else
                 {
                     if (createOfficeFile)
                     {
-                        presentation.SaveAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
+                        presentation.SaveCopyAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
                     }
                     else if (!File.Exists(officeFilePath))
                     {
@@ -368,13 +369,13 @@ namespace DsUploadUtil
                 // 保存文件
                 if (string.IsNullOrEmpty(guid))
                 {
-                    presentation.SaveAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
+                    presentation.SaveCopyAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
                 }
                 else
                 {
                     if (createOfficeFile)
                     {
-                        presentation.SaveAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
+                        presentation.SaveCopyAs(officeFilePath, PowerPoint.PpSaveAsFileType.ppSaveAsDefault, Microsoft.Office.Core.MsoTriState.msoTriStateMixed);
                     }
                     else if (!File.Exists(officeFilePath))
                     {

@@ -142,6 +142,7 @@ namespace DsUploadUtil.Utils
             FileStream fileStream = new FileStream(localFile, FileMode.Open, FileAccess.Read);
             if (fileStream.Length > 1024 * 1024 * 1024)
             {
+                fileStream.Close();
                 if (this.uploadLargeFile(localFile, targetObject, ref errMsg))
                 {
                     return true;
@@ -200,9 +201,9 @@ namespace DsUploadUtil.Utils
             catch (WebException ex)
             {
                 // On an HTTP error the service's error body is returned through errMsg, and the
-                // call reports false.
-                Stream receiveStream = ex.Response.GetResponseStream();
-                string http_result = this.get_httpResult(receiveStream);
+                // call reports false; with no response (no connection) the message is returned.
+                Stream receiveStream = ex.Response == null ? null : ex.Response.GetResponseStream();
+                string http_result = receiveStream == null ? ex.Message : this.get_httpResult(receiveStream);
                 errMsg = http_result;
                 return false;
             }
@@ -378,8 +379,8 @@ namespace DsUploadUtil.Utils
             }
             catch (WebException ex)
             {
-                Stream receiveStream = ex.Response.GetResponseStream();
-                string http_result = this.get_httpResult(receiveStream);
+                Stream receiveStream = ex.Response == null ? null : ex.Response.GetResponseStream();
+                string http_result = receiveStream == null ? ex.Message : this.get_httpResult(receiveStream);
                 errMsg = http_result;
                 return "";
             }
@@ -464,8 +465,8 @@ namespace DsUploadUtil.Utils
             }
             catch (WebException ex)
             {
-                Stream receiveStream = ex.Response.GetResponseStream();
-                string http_result = this.get_httpResult(receiveStream);
+                Stream receiveStream = ex.Response == null ? null : ex.Response.GetResponseStream();
+                string http_result = receiveStream == null ? ex.Message : this.get_httpResult(receiveStream);
                 errMsg = http_result;
                 return false;
             }
@@ -527,8 +528,8 @@ namespace DsUploadUtil.Utils
             }
             catch (WebException ex)
             {
-                Stream receiveStream = ex.Response.GetResponseStream();
-                string http_result = this.get_httpResult(receiveStream);
+                Stream receiveStream = ex.Response == null ? null : ex.Response.GetResponseStream();
+                string http_result = receiveStream == null ? ex.Message : this.get_httpResult(receiveStream);
                 errMsg = http_result;
                 return null;
             }
@@ -665,14 +666,14 @@ namespace DsUploadUtil.Utils
         private string get_assign(string policy_head, string policy_foot, ref string signatureTime, bool isUtf8 = false)
         {
 
-            // Posts the two halves as the form fields policy_pre and policy_next. The signature
-            // comes from the Signature response header and the signing date from DateTime; network
-            // errors propagate to the caller.
+            // Posts the two halves url-encoded as the form fields policy_pre and policy_next. The
+            // signature comes from the Signature response header and the signing date from
+            // DateTime; network errors propagate to the caller.
             var httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(SignatureURL);
             httpWebRequest.KeepAlive = false;
             httpWebRequest.Method = "POST";
             httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-            string postData = "policy_pre=" + policy_head + "&policy_next=" + policy_foot;
+            string postData = "policy_pre=" + Uri.EscapeDataString(policy_head) + "&policy_next=" + Uri.EscapeDataString(policy_foot);
             Stream requestStream = httpWebRequest.GetRequestStream();
             byte[] postdatabytes = Encoding.UTF8.GetBytes(postData);
             requestStream.Write(postdatabytes, 0, postdatabytes.Length);

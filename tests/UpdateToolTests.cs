@@ -79,7 +79,7 @@ namespace Tests
                     "\"{0}\" \"{1}\" cloud/update 3481 215 --subject business:2.0 --appdata \"{2}\" --installed business:1.0 {3}",
                     Path.Combine(root, "stubs", "make_update_site.py"), server.Root, appData, badMd5 ? "--bad-md5" : ""));
                 var start = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} 3481 215 cloud/update",
-                    Path.Combine(root, "001_EduOfficeUpdateTool", "bin", "Debug", "EduOfficeUpdateTool.exe"), server.Url)) { UseShellExecute = false };
+                    Path.Combine(root, "EduOfficeUpdateTool", "bin", "Debug", "EduOfficeUpdateTool.exe"), server.Url)) { UseShellExecute = false };
                 using (var tool = Process.Start(start))
                 {
                     Assert.True(tool.WaitForExit(60000));

@@ -1,5 +1,5 @@
 /*
- * Example caller of AnyToXml (004). Args: <json array file> <structure xml file> <scheme id>.
+ * Example caller of AnyToXml. Args: <json array file> <structure xml file> <scheme id>.
  * Converts the json to <StructData><root .../></StructData> and merges it into the xml file,
  * replacing that scheme's old root elements.
  */

@@ -1,5 +1,5 @@
 /*
- * Example caller of DsOfficeInstallLib (002). Args: <install|query|querylocal|sync> <server>
+ * Example caller of DsOfficeInstallLib. Args: <install|query|querylocal|sync> <server>
  * <scheme id> [xml|json]. The server serves json/office/<scheme>/json.txt and
  * png/office/<scheme>/<STRUCTURE_ID_CHAR>.png.
  */

@@ -1,5 +1,5 @@
 /*
- * Example caller of DsUploadUtil (003). Args: <upload service base url> <storage host> <storage folder>.
+ * Example caller of DsUploadUtil. Args: <upload service base url> <storage host> <storage folder>.
  * Uploads a plain file by form post, a Word document and a PowerPoint presentation (zipped and
  * not), then puts each saved file into object storage and compares the stored bytes.
  */

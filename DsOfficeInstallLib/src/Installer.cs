@@ -22,7 +22,7 @@ namespace DsOfficeInstallLib
         public Installer()
         {
             Subjects = new ArrayList();
-            DsDsiplayFactory dsFactory = new DsDsiplayFactory();
+            DsDisplayFactory dsFactory = new DsDisplayFactory();
             DisplayUtil = dsFactory.CreateDisplay();
         }
 
@@ -30,7 +30,7 @@ namespace DsOfficeInstallLib
         {
             Subjects = new ArrayList();
             Config = config;
-            DsDsiplayFactory dsFactory = new DsDsiplayFactory();
+            DsDisplayFactory dsFactory = new DsDisplayFactory();
             DisplayUtil = dsFactory.CreateDisplay();
         }
 

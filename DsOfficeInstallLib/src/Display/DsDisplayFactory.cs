@@ -3,7 +3,7 @@
  */
 namespace DsOfficeInstallLib.Display
 {
-    internal class DsDsiplayFactory : IDisplayFactory
+    internal class DsDisplayFactory : IDisplayFactory
     {
         public IDisplay CreateDisplay()
         {

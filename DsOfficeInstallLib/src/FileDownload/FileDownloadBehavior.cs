@@ -8,6 +8,6 @@ namespace DsOfficeInstallLib.FileDownload
     {
         public abstract int DownloadFile(string host, string port, string baseUrl, string fileUrl, string storagePath, string md5);
         public abstract int DownloadFile(string fileUrl, string storagePath, string md5);
-        public abstract bool DownloadFile(string romatePath, string localPath);
+        public abstract bool DownloadFile(string remotePath, string localPath);
     }
 }

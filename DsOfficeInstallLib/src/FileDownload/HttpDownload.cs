@@ -92,11 +92,10 @@ namespace DsOfficeInstallLib.FileDownload
 
             var ret = 0;
             FileStream fs = null;
-            HttpWebResponse httpWebReponse = null;
+            HttpWebResponse httpWebResponse = null;
             HttpWebRequest httpWebRequest = null;
-            Stream httpWebReponseStream = null;
+            Stream httpWebResponseStream = null;
             var downloadBuffer = new Byte[32768];
-            long totalDownloadedByte = 0;
             var bytesSize = 0;
             long addContentBytes = 0;
             // The sidecar holds the expected hash while a download is in progress. It is deleted
@@ -161,13 +160,11 @@ namespace DsOfficeInstallLib.FileDownload
                 // file.
                 if (addContentBytes != 0)
                     httpWebRequest.AddRange(addContentBytes);
-                httpWebReponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                httpWebReponseStream = httpWebReponse.GetResponseStream();
-                var fileSize = httpWebReponse.ContentLength;
-                while (httpWebReponseStream != null && (bytesSize = httpWebReponseStream.Read(downloadBuffer, 0, downloadBuffer.Length)) > 0)
+                httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                httpWebResponseStream = httpWebResponse.GetResponseStream();
+                while (httpWebResponseStream != null && (bytesSize = httpWebResponseStream.Read(downloadBuffer, 0, downloadBuffer.Length)) > 0)
                 {
                     fs.Write(downloadBuffer, 0, bytesSize);
-                    totalDownloadedByte += bytesSize;
                 }
 
                 // The sidecar goes once the body is in; the hash is checked after the file is
@@ -191,14 +188,14 @@ namespace DsOfficeInstallLib.FileDownload
                     fs.Close();
                 }
 
-                if (httpWebReponseStream != null)
+                if (httpWebResponseStream != null)
                 {
-                    httpWebReponseStream.Close();
+                    httpWebResponseStream.Close();
                 }
 
-                if (httpWebReponse != null)
+                if (httpWebResponse != null)
                 {
-                    httpWebReponse.Close();
+                    httpWebResponse.Close();
                 }
             }
 
@@ -221,42 +218,39 @@ namespace DsOfficeInstallLib.FileDownload
         /// Returns false on any exception. That includes a null path, an HTTP error status, or a
         /// missing local folder, since no folder is created here.
         /// </summary>
-        public override bool DownloadFile(string romatePath, string localPath)
+        public override bool DownloadFile(string remotePath, string localPath)
         {
             var ret = true;
             FileStream fs = null;
-            HttpWebResponse httpWebReponse = null;
+            HttpWebResponse httpWebResponse = null;
             HttpWebRequest httpWebRequest = null;
-            Stream httpWebReponseStream = null;
+            Stream httpWebResponseStream = null;
             var downloadBuffer = new Byte[32768];
-            long totalDownloadedByte = 0;
             var bytesSize = 0;
 
             try
             {
-                if (romatePath.StartsWith("https", StringComparison.OrdinalIgnoreCase))
+                if (remotePath.StartsWith("https", StringComparison.OrdinalIgnoreCase))
                 {
                     ServicePointManager.ServerCertificateValidationCallback = CheckValidationResult;
-                    httpWebRequest = WebRequest.Create(romatePath) as HttpWebRequest;
+                    httpWebRequest = WebRequest.Create(remotePath) as HttpWebRequest;
                     httpWebRequest.ProtocolVersion = HttpVersion.Version10;
                 }
                 else
                 {
-                    httpWebRequest = WebRequest.Create(romatePath) as HttpWebRequest;
+                    httpWebRequest = WebRequest.Create(remotePath) as HttpWebRequest;
                 }
                 httpWebRequest.Proxy = null;
                 // The response is obtained before the local file is opened, so a failed request
                 // leaves an existing local file untouched.
-                httpWebReponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                httpWebReponseStream = httpWebReponse.GetResponseStream();
+                httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                httpWebResponseStream = httpWebResponse.GetResponseStream();
                 // An existing file is truncated, and a read failure after this point leaves a
                 // partial file.
                 fs = new FileStream(localPath, FileMode.Create, FileAccess.Write);
-                var fileSize = httpWebReponse.ContentLength;
-                while (httpWebReponseStream != null && (bytesSize = httpWebReponseStream.Read(downloadBuffer, 0, downloadBuffer.Length)) > 0)
+                while (httpWebResponseStream != null && (bytesSize = httpWebResponseStream.Read(downloadBuffer, 0, downloadBuffer.Length)) > 0)
                 {
                     fs.Write(downloadBuffer, 0, bytesSize);
-                    totalDownloadedByte += bytesSize;
                 }
             }
             catch (Exception)
@@ -271,14 +265,14 @@ namespace DsOfficeInstallLib.FileDownload
                     fs.Close();
                 }
 
-                if (httpWebReponseStream != null)
+                if (httpWebResponseStream != null)
                 {
-                    httpWebReponseStream.Close();
+                    httpWebResponseStream.Close();
                 }
 
-                if (httpWebReponse != null)
+                if (httpWebResponse != null)
                 {
-                    httpWebReponse.Close();
+                    httpWebResponse.Close();
                 }
             }
 

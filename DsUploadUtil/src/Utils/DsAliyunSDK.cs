@@ -156,7 +156,7 @@ namespace DsUploadUtil.Utils
             string policy_head = string.Format("PUT\n{0}\n{1}\n", "", this.contentType);
             string policy_foot = string.Format("\n/{0}/{1}", this._bucketName, targetObject);
             string signatureTime = "";
-            string signature = this.get_assign(policy_head, policy_foot, ref signatureTime);
+            string signature = this.get_signature(policy_head, policy_foot, ref signatureTime);
 
             string remoteUrl = string.Format("http://{0}.{1}/{2}", this._bucketName, this._host, targetObject);
             var httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(remoteUrl);
@@ -196,7 +196,7 @@ namespace DsUploadUtil.Utils
             HttpWebResponse httpWebResponse = null;
             try
             {
-                httpWebResponse = (HttpWebResponse)(httpWebRequest.GetResponse() as HttpWebResponse);
+                httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             }
             catch (WebException ex)
             {
@@ -232,14 +232,14 @@ namespace DsUploadUtil.Utils
             //获取文件大小
             var fSize = fileInfo.Length;
 
-            string signatureTime = "";
+            string uploadIdErrMsg = "";
             // On failure get_uploadID writes the service's error text into its ref argument, here
-            // signatureTime, which is then copied to errMsg.
-            var uploadID = this.get_uploadID(targetObject, ref signatureTime);
+            // uploadIdErrMsg, which is then copied to errMsg.
+            var uploadID = this.get_uploadID(targetObject, ref uploadIdErrMsg);
 
             if (uploadID == "")
             {
-                errMsg = signatureTime;
+                errMsg = uploadIdErrMsg;
                 return false;
             }
 
@@ -252,7 +252,7 @@ namespace DsUploadUtil.Utils
             double dBlockMaxSize = Convert.ToDouble(blockMaxSize);
 
             //根据文件大小和分块大小获得分块数量
-            int totalThread = Convert.ToInt32(Math.Ceiling(dFSize / dBlockMaxSize));
+            int partCount = Convert.ToInt32(Math.Ceiling(dFSize / dBlockMaxSize));
 
 
             //定义一个临时变量,存储每一块的返回头部(含Etag)
@@ -263,11 +263,11 @@ namespace DsUploadUtil.Utils
             upXml.LoadXml("<CompleteMultipartUpload/>");
             var root = upXml.SelectSingleNode("CompleteMultipartUpload");
 
-            // j is a retry allowance shared by the whole upload, not reset per part. Each failed
+            // retries is an allowance shared by the whole upload, not reset per part. Each failed
             // part decrements it and retries the same index, and the third failure overall aborts
             // with the last error text.
-            var j = 3;
-            for (var i = 0; i < totalThread; i++)
+            var retries = 3;
+            for (var i = 0; i < partCount; i++)
             {
                 //生成分块起始和结束位置
                 var startPos = i * blockMaxSize;
@@ -281,17 +281,17 @@ namespace DsUploadUtil.Utils
 
                 // Receives uploadPart's error text on failure and feeds errMsg if the retries run
                 // out.
-                string signatureTime1 = "";
+                string partErrMsg = "";
                 //上传一个块 
-                bool flag = uploadPart(localFile, targetObject, uploadID, i, startPos, endPos, ref tempEtag, ref signatureTime1);
+                bool flag = uploadPart(localFile, targetObject, uploadID, i, startPos, endPos, ref tempEtag, ref partErrMsg);
 
                 if (!flag)
                 {
                     i--;
-                    j--;
-                    if (j == 0)
+                    retries--;
+                    if (retries == 0)
                     {
-                        errMsg = signatureTime1;
+                        errMsg = partErrMsg;
                         return false;
                     }
                 }
@@ -330,13 +330,13 @@ namespace DsUploadUtil.Utils
             sr.Close();
             ms.Close();
 
-            string signatureTime2 = "";
+            string completeErrMsg = "";
             // completeUpload writes its ref argument only on an HTTP error, so any text in
-            // signatureTime2 means failure; the ETag it returns is not used.
-            completeUpload(targetObject, uploadID, fSize, uploadXml, ref signatureTime2);
-            if (signatureTime2 != "")
+            // completeErrMsg means failure; the ETag it returns is not used.
+            completeUpload(targetObject, uploadID, fSize, uploadXml, ref completeErrMsg);
+            if (completeErrMsg != "")
             {
-                errMsg = signatureTime2;
+                errMsg = completeErrMsg;
                 return false;
             }
 
@@ -367,7 +367,7 @@ namespace DsUploadUtil.Utils
             string policy_head = "POST\n\napplication/octet-stream\n";
             string policy_foot = string.Format("\n/{0}/{1}?uploads", this._bucketName, targetObject);
             string signatureTime = "";
-            string signature = this.get_assign(policy_head, policy_foot, ref signatureTime);
+            string signature = this.get_signature(policy_head, policy_foot, ref signatureTime);
 
             httpWebRequest.Date = DateTime.Parse(signatureTime);
             httpWebRequest.Headers.Add("Authorization:OSS " + this.OSSAccessKeyId + ":" + signature);
@@ -375,7 +375,7 @@ namespace DsUploadUtil.Utils
             HttpWebResponse httpWebResponse = null;
             try
             {
-                httpWebResponse = (HttpWebResponse)(httpWebRequest.GetResponse() as HttpWebResponse);
+                httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             }
             catch (WebException ex)
             {
@@ -418,7 +418,7 @@ namespace DsUploadUtil.Utils
             // both the signed resource and the URL.
             string policy_foot = string.Format("\n{0}\n/{1}/{2}?partNumber={3}&uploadId={4}", partPos, this._bucketName, targetObject, partNum + 1, uploadID);
             string signatureTime = "";
-            string signature = this.get_assign(policy_head, policy_foot, ref signatureTime);
+            string signature = this.get_signature(policy_head, policy_foot, ref signatureTime);
 
             string tempUrl = string.Format("http://{0}.{1}/{2}?partNumber={3}&uploadId={4}", this._bucketName, this._host, targetObject, partNum + 1, uploadID);
             var httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(tempUrl);
@@ -461,7 +461,7 @@ namespace DsUploadUtil.Utils
             HttpWebResponse httpWebResponse = null;
             try
             {
-                httpWebResponse = (HttpWebResponse)(httpWebRequest.GetResponse() as HttpWebResponse);
+                httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             }
             catch (WebException ex)
             {
@@ -494,10 +494,10 @@ namespace DsUploadUtil.Utils
             string policy_head = string.Format("POST\n{0}\n{1}\n", "", this.contentType);
             string policy_foot = string.Format("\n/{0}/{1}?uploadId={2}", this._bucketName, targetObject, uploadID);
             string signatureTime = "";
-            string signature = this.get_assign(policy_head, policy_foot, ref signatureTime);
+            string signature = this.get_signature(policy_head, policy_foot, ref signatureTime);
 
-            string remoteHost = string.Format("http://{0}.{1}/{2}?&uploadId={3}", this._bucketName, this._host, targetObject, uploadID);
-            var httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(remoteHost);
+            string remoteUrl = string.Format("http://{0}.{1}/{2}?&uploadId={3}", this._bucketName, this._host, targetObject, uploadID);
+            var httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(remoteUrl);
             httpWebRequest.Timeout = 30000;
             httpWebRequest.UserAgent =
                 "User-Agent: Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.2; .NET CLR 1.0.3705;)";
@@ -524,7 +524,7 @@ namespace DsUploadUtil.Utils
             HttpWebResponse httpWebResponse = null;
             try
             {
-                httpWebResponse = (HttpWebResponse)(httpWebRequest.GetResponse() as HttpWebResponse);
+                httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             }
             catch (WebException ex)
             {
@@ -663,7 +663,7 @@ namespace DsUploadUtil.Utils
         ///  <param name="policy_foot">签名策略的后半部分</param>
         ///  <param name="signatureTime">签名时间</param>
         /// <returns>签名</returns>
-        private string get_assign(string policy_head, string policy_foot, ref string signatureTime, bool isUtf8 = false)
+        private string get_signature(string policy_head, string policy_foot, ref string signatureTime, bool isUtf8 = false)
         {
 
             // Posts the two halves url-encoded as the form fields policy_pre and policy_next. The
@@ -679,7 +679,7 @@ namespace DsUploadUtil.Utils
             requestStream.Write(postdatabytes, 0, postdatabytes.Length);
             requestStream.Close();
 
-            var httpWebResponse = (HttpWebResponse)(httpWebRequest.GetResponse() as HttpWebResponse);
+            var httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
             var httpResponseStream = httpWebResponse.GetResponseStream();
             string result = get_httpResult(httpResponseStream);
 

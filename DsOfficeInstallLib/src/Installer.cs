@@ -22,16 +22,14 @@ namespace DsOfficeInstallLib
         public Installer()
         {
             Subjects = new ArrayList();
-            DsDisplayFactory dsFactory = new DsDisplayFactory();
-            DisplayUtil = dsFactory.CreateDisplay();
+            DisplayUtil = new DsDisplayFactory().CreateDisplay();
         }
 
         public Installer(InstallConfig config)
         {
             Subjects = new ArrayList();
             Config = config;
-            DsDisplayFactory dsFactory = new DsDisplayFactory();
-            DisplayUtil = dsFactory.CreateDisplay();
+            DisplayUtil = new DsDisplayFactory().CreateDisplay();
         }
 
         /// <summary>
@@ -74,16 +72,10 @@ namespace DsOfficeInstallLib
             if (Config == null)
                 return false;
 
-            var ret = false;
             Subject sj = new Subject();
             sj.SchemeId = Config.SchemeId;
             sj.RegisterObserver(this);
-            if(sj.Install(Config))
-            {
-                ret = true;
-            }
-
-            return ret;
+            return sj.Install(Config);
         }
 
         /// <summary>
@@ -94,12 +86,9 @@ namespace DsOfficeInstallLib
             if (Config == null)
                 return null;
 
-            StructureInfos ret = null;
             Subject sj = new Subject();
             sj.SchemeId = Config.SchemeId;
-            ret = sj.QueryInfo(Config);
-
-            return ret;
+            return sj.QueryInfo(Config);
         }
 
         public StructureInfos QueryLocal()
@@ -107,12 +96,9 @@ namespace DsOfficeInstallLib
             if (Config == null)
                 return null;
 
-            StructureInfos ret = null;
             Subject sj = new Subject();
             sj.SchemeId = Config.SchemeId;
-            ret = sj.QueryLocalInfo(Config);
-
-            return ret;
+            return sj.QueryLocalInfo(Config);
         }
 
         /// <summary>
@@ -125,13 +111,9 @@ namespace DsOfficeInstallLib
             if (Config.SyncConfig == null)
                 return false;
 
-            var ret = false;
             Subject sj = new Subject();
             sj.SchemeId = Config.SchemeId;
-
-            ret = sj.Synchronize(Config);
-
-            return ret;
+            return sj.Synchronize(Config);
         }
     }
 }

@@ -9,26 +9,22 @@ namespace DsOfficeInstallLib.Config
     {
         public IConfig CreateJsonConfig(InstallConfig config)
         {
-            var ret = new JsonUrlConfig(config);
-            return ret;
+            return new JsonUrlConfig(config);
         }
 
         public IConfig CreatePngConfig(InstallConfig config)
         {
-            var ret = new PngUrlConfig(config);
-            return ret;
+            return new PngUrlConfig(config);
         }
 
         public IConfig CreatePathConfig(InstallConfig config)
         {
-            var ret = new PathConfig(config);
-            return ret;
+            return new PathConfig(config);
         }
 
         public IConfig CreateTempConfig(InstallConfig config)
         {
-            var ret = new TempConfig(config);
-            return ret;
+            return new TempConfig(config);
         }
 
         /// <summary>

@@ -147,14 +147,14 @@ namespace DsOfficeInstallLib.Entities
         /// </summary>
         public override string ToString()
         {
-            string persona = string.Empty;
-            persona += "{";
-            persona += string.Format(
+            string ret = string.Empty;
+            ret += "{";
+            ret += string.Format(
                 "\"level\":{0},\"scheme_id_int\":{1},\"create_time\":{2},\"structure_id_char\":{3},\"structure_id\":{4},\"is_root\":{5},\"type_id\":{6},\"sort_id\":{7},\"parent_id\":{8},\"b_use\":{9},\"scheme_id_char\":{10},\"structure_name\":{11},\"structure_code\":{12},\"show_type\":{13},\"ts\":{14}",
                 Level, SchemeIdInt, JsonConvert.ToString(CreateTime), JsonConvert.ToString(StructureIdChar), StructureId, IsRoot, TypeId, SortId, ParentId, BUse,
                 JsonConvert.ToString(SchemeIdChar), JsonConvert.ToString(StructureName), JsonConvert.ToString(StructureCode), ShowType, JsonConvert.ToString(TS));
-            persona += "},";
-            return persona;
+            ret += "},";
+            return ret;
         }
 
         /// <summary>

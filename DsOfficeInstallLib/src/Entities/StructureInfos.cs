@@ -38,9 +38,9 @@ namespace DsOfficeInstallLib.Entities
             if (Structures != null)
             {
                 ret += "{\"structure_info\": [";
-                foreach (StructureInfo var in Structures)
+                foreach (StructureInfo info in Structures)
                 {
-                    ret += var.ToString();
+                    ret += info.ToString();
                 }
 
                 if (ret.EndsWith(","))

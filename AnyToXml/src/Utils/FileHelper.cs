@@ -19,7 +19,7 @@ namespace AnyToXml.Utils
         /// </summary>
         public static bool IsValidFile(string filepath, string code)
         {
-            bool isEqule = false;
+            bool isEqual = false;
             // Returns true only when the MD5 of the file's bytes, as uppercase hex without dashes,
             // equals code exactly. Hash bytes 0A and 1B become "0A1B", so a lowercase code never
             // matches. Any exception, such as a missing file, returns false.
@@ -31,19 +31,16 @@ namespace AnyToXml.Utils
                  FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 byte[] hash = md5Csp.ComputeHash(fs);
                 fs.Close();
-                string byte2String = null;
-                byte2String = BitConverter.ToString(hash);
-                byte2String = byte2String.Replace("-", "");
-                string s = byte2String;
-                if (s == code)
+                string byte2String = BitConverter.ToString(hash).Replace("-", "");
+                if (byte2String == code)
                 {
-                    isEqule = true;
+                    isEqual = true;
                 }
             }
             catch (Exception)
             {
             }
-            return isEqule;
+            return isEqual;
         }
 
         /// <summary>

@@ -203,7 +203,7 @@ namespace AnyToXml.Utils
                 // Only a zero result saves the merged document over dstXmlPath. Any other result
                 // leaves that file untouched and puts a fixed message before errMsg. A load
                 // failure of either file lands in the catch as ErrorXml (8).
-                if ((ret = CombineXml(ref dstXmlDoc, srcXmlDoc, ref errMsg, removeKeys, xpath)) != 0)
+                if ((ret = CombineXml(ref dstXmlDoc, srcXmlDoc, ref errMsg, removeKeys, xpath)) != (int)EnumErrorCode.ErrorSucc)
                 {
                     errMsg = "融合xml出错!\r" + errMsg;
                 }

@@ -65,8 +65,7 @@ namespace DsUploadUtil
                 // With no behavior the call returns 3 and errorMessage keeps whatever it held.
                 if (this._uploadBehavior == null)
                 {
-                    ret = 3;
-                    return ret;
+                    return 3;
                 }
                 // extraInfos, useCookie and cookie pass through unchanged; HttpUpload returns 4
                 // when extraInfos is empty, so callers using it must supply form data.
@@ -210,8 +209,7 @@ namespace DsUploadUtil
                     else if (!File.Exists(officeFilePath))
                     {
                         // This code 4 leaves errorMessage unchanged, unlike the exception path.
-                        ret = 4;
-                        return ret;
+                        return 4;
                     }
                 }
                 // 上传文件
@@ -264,8 +262,7 @@ namespace DsUploadUtil
                     }
                     else if (!File.Exists(officeFilePath))
                     {
-                        ret = 4;
-                        return ret;
+                        return 4;
                     }
                 }
                 // 上传文件

@@ -38,7 +38,7 @@ namespace DsUploadUtil.Behaviors
                     var httpWebRequest = (HttpWebRequest)System.Net.WebRequest.Create(url);
                     httpWebRequest.Proxy = null;
                     httpWebRequest.Method = "POST";
-                    httpWebRequest.ContentType = string.Format("application/x-www-form-urlencoded; charset=UTF-8");
+                    httpWebRequest.ContentType = "application/x-www-form-urlencoded; charset=UTF-8";
                     // The Cookie header is added only when the flag is set and a cookie string is
                     // present; either one alone sends no cookie.
                     if (useCookie && !string.IsNullOrEmpty(cookie))
